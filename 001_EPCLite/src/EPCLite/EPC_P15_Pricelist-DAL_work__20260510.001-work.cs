@@ -6,10 +6,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Reflection;
 using System.Net.Http;
-using ZeroGravity;
-using ZeroGravity.Network;
-using ZeroGravity.Objects;
-using ZeroGravity.Data;
 using TcdWs.model;
 using System.Security.Cryptography;
 

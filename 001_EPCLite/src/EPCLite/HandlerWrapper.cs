@@ -2,8 +2,6 @@ namespace EPCLite
 {
     using EPCLite.DAL;
     using EPCLite.DAL.Extensions;
-    using EPCLite.DAL.Infrastructure;
-    using EPCLite.DAL.Properties;
     using EPCLite.DAL.TcdWs;
     using EPCLite.DAL.TcdWs.Data;
     using Microsoft.IdentityModel.Tokens;
@@ -74,7 +72,7 @@ namespace EPCLite
         {
             this._zgUserGuid = ZeroGravity.AppServer.Client.ZgUserIdentity.GetIdentity();
             this._appServerUrl = appServerUrl;
-            Utility.Initialize(appServerUrl, storage, this._zgUserGuid.ToString());
+            EPCLite.DAL.Utility.Initialize(appServerUrl, storage, this._zgUserGuid.ToString());
             InitPicCache();            
             this._storage = storage;
             this.dataCache = new Dictionary<string, object>();
