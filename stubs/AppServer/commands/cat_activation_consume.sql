@@ -1,0 +1,1 @@
+call activation_consume(@ZgUserGuid, @ActivationCode);

@@ -1,0 +1,109 @@
+-- Stand-in app server database: schema of storage "epc" (one PostgreSQL schema per storage).
+create schema epc;
+set search_path to epc;
+
+create table settings (name text primary key, value text);
+create table branches (code text primary key, name text not null);
+create table customers (code text primary key, name text not null, branch_code text not null references branches,
+    lang text not null default 'en', default_address text not null);
+create table delivery_addresses (customer_code text references customers, code text, description text not null,
+    primary key (customer_code, code));
+create table alt_accounts (customer_code text references customers, alt_customer_code text references customers,
+    primary key (customer_code, alt_customer_code));
+create table users (zg_user_guid uuid primary key, customer_code text not null references customers, roles text not null);
+create table activation_codes (code text primary key, customer_code text not null references customers,
+    roles text not null, used_by uuid);
+create table user_prefs (zg_user_guid uuid, name text, value text, primary key (zg_user_guid, name));
+create table sessions (session_guid uuid primary key, zg_user_guid uuid not null references users,
+    customer_code text not null, initial_customer_code text not null, customer_branch_code text not null,
+    current_findoc_id int not null default 0, os_user_name text, os_version text, ip_address text,
+    sw_version text, started timestamp not null default now());
+
+-- Session tables answered by session start, customer and account changes (JOBS.md job 2).
+create function session_row(sid uuid) returns table ("BranchCode" text, "CustomerCode" text,
+    "InitialCustomerCode" text, "CustomerName" text, "BranchName" text, "Lang" text, "SessionGuid" uuid,
+    "Roles" text, "BaseMarkupRate" numeric, "CustomerBranchCode" text, "CurrentFinDocId" int)
+language sql as $$
+    select c.branch_code, s.customer_code, s.initial_customer_code, c.name, b.name, c.lang, s.session_guid,
+        u.roles, coalesce((select p.value::numeric from user_prefs p
+            where p.zg_user_guid = s.zg_user_guid and p.name = 'BaseMarkupRate'), 0),
+        s.customer_branch_code, s.current_findoc_id
+    from sessions s join users u using (zg_user_guid) join customers c on c.code = s.customer_code
+        join branches b on b.code = c.branch_code
+    where s.session_guid = sid
+$$;
+create function session_prefs(sid uuid) returns table (name text, value text) language sql as $$
+    select p.name, p.value from user_prefs p join sessions s using (zg_user_guid) where s.session_guid = sid
+    order by p.name
+$$;
+create function session_addresses(sid uuid) returns table (code text, description text) language sql as $$
+    select a.code, a.description from delivery_addresses a join sessions s on s.customer_code = a.customer_code
+    where s.session_guid = sid order by a.code
+$$;
+create function session_alt_accounts(sid uuid) returns table ("AltCustomerCode" text, "Name" text) language sql as $$
+    select a.alt_customer_code, c.name from sessions s join users u using (zg_user_guid)
+        join alt_accounts a on a.customer_code = u.customer_code join customers c on c.code = a.alt_customer_code
+    where s.session_guid = sid order by 1
+$$;
+
+-- Starts a session for an activated user and remembers its guid in epc.session for the queries after it.
+create procedure session_start(uid uuid, os_user text, os_version text, ip text, sw_version text)
+language plpgsql as $$
+declare
+    sid uuid := gen_random_uuid();
+    home text;
+begin
+    select customer_code into home from users where zg_user_guid = uid;
+    if home is null then
+        raise exception 'ERR_NOT_ACTIVATED';
+    end if;
+    insert into sessions (session_guid, zg_user_guid, customer_code, initial_customer_code, customer_branch_code,
+        os_user_name, os_version, ip_address, sw_version)
+    select sid, uid, home, home, c.default_address, os_user, os_version, ip, sw_version from customers c where c.code = home;
+    perform set_config('epc.session', sid::text, false);
+end $$;
+
+create procedure activation_consume(uid uuid, activation_code text) language plpgsql as $$
+declare
+    a activation_codes;
+begin
+    select * into a from activation_codes where code = upper(activation_code) and used_by is null;
+    if a.code is null then
+        raise exception 'ERR_INVALID_ACTIVATION_CODE';
+    end if;
+    update activation_codes set used_by = uid where code = a.code;
+    insert into users (zg_user_guid, customer_code, roles) values (uid, a.customer_code, a.roles)
+    on conflict (zg_user_guid) do update set customer_code = excluded.customer_code, roles = excluded.roles;
+end $$;
+
+-- Switches the session's customer; an account change also makes it the session's own customer.
+create procedure session_set_customer(sid uuid, new_code text, is_account boolean) language plpgsql as $$
+begin
+    if is_account and not exists (select 1 from session_alt_accounts(sid) where "AltCustomerCode" = new_code) then
+        raise exception 'ERR_NOT_AN_ALT_ACCOUNT';
+    end if;
+    update sessions s set customer_code = c.code, customer_branch_code = c.default_address,
+        initial_customer_code = case when is_account then c.code else s.initial_customer_code end
+    from customers c where c.code = new_code and s.session_guid = sid;
+    if not found then
+        raise exception 'ERR_UNKNOWN_CUSTOMER';
+    end if;
+    perform set_config('epc.session', sid::text, false);
+end $$;
+
+-- Changes one value of the session row (JOBS.md job 6).
+create procedure session_set_value(sid uuid, prop text, val text) language plpgsql as $$
+begin
+    case prop
+        when 'CustomerBranchCode' then
+            update sessions s set customer_branch_code = a.code from delivery_addresses a
+            where s.session_guid = sid and a.customer_code = s.customer_code and a.code = val;
+        when 'CurrentFinDocId' then
+            update sessions set current_findoc_id = val::int where session_guid = sid;
+        else
+            raise exception 'ERR_UNKNOWN_SESSION_VALUE %', prop;
+    end case;
+    if not found then
+        raise exception 'ERR_INVALID_SESSION_VALUE %', val;
+    end if;
+end $$;

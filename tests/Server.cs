@@ -1,0 +1,31 @@
+using System;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace EPCLite.Tests
+{
+    /// <summary>Connects to the running stand-in app server, each time as a new OS user identity.</summary>
+    static class Server
+    {
+        public static readonly string Url = Environment.GetEnvironmentVariable("APPSERVER_URL") ?? "http://127.0.0.1:5080/";
+        static readonly string ConfigHome = Path.Combine(Path.GetTempPath(), "epclite-tests");
+
+        public static HandlerWrapper Connect()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigHome);
+            if (Directory.Exists(ConfigHome)) Directory.Delete(ConfigHome, true);
+            var dal = new HandlerWrapper("epc", Url);
+            Settings.Default.Initialize();
+            return dal;
+        }
+
+        public static HandlerWrapper Activated(string customer = "C100", string roles = "user")
+        {
+            var dal = Connect();
+            Assert.True(dal.ActivateUser(dal.CreateActivationCode(customer, roles).ActivationCode));
+            return dal;
+        }
+    }
+}
