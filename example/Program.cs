@@ -4,7 +4,7 @@ using EPCLite;
 using Newtonsoft.Json;
 
 // Connects to the app server, starts a session (activating first when a code is given) and
-// prints it; then writes a vendor-stock request and reads a response.
+// prints it; searches items with their realtime stock; then writes a vendor-stock request and reads a response.
 class Program
 {
     static int Main(string[] args)
@@ -22,6 +22,10 @@ class Program
         Console.WriteLine($"Customer: {session.CustomerCode} {session.CustomerName}");
         Console.WriteLine($"Branch:   {session.BranchCode} {session.BranchName}");
         Console.WriteLine($"Roles:    {string.Join(", ", session.Roles)}");
+
+        var items = dal.TcdGetItemsByPattern("code", "B").Tables["Item"];
+        foreach (System.Data.DataRow row in items.Rows)
+            Console.WriteLine($"Item {row["ItemCode"]}: {row["Description"]}, {row["Brand"]}, net {row["NetPrice"]}, in stock {row["Stock"]}");
 
         var request = new VendorStockRequest { PubId = 1 };
         request.Items.Add(new PubItem { Code = "1234", ReqQty = 2, ReqPrice = "10.50", ArtId = 1 });

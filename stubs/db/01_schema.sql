@@ -107,3 +107,46 @@ begin
         raise exception 'ERR_INVALID_SESSION_VALUE %', val;
     end if;
 end $$;
+
+-- Catalogue (JOBS.md section B).
+create table items (item_code text primary key, detail_id int unique not null, description text not null,
+    brand text not null, net_price numeric(12,2) not null, gross_price numeric(12,2) not null, image_guid uuid,
+    tcd_sup_id smallint, tcd_art_nr text);
+create table item_details (detail_id int not null references items (detail_id), text text not null);
+create table erp_stock (item_code text primary key references items, stock int not null, net_price numeric(12,2) not null);
+create table makes (make_id int primary key, name text not null);
+create table models (model_id int primary key, make_id int not null references makes, name text not null, period text);
+create table model_types (typ_id int primary key, model_id int not null references models, name text not null,
+    ccm int, ps int, period text, engines text);
+create table model_type_details (typ_id int references model_types, crit_slot_id int, name text, value text);
+create table model_bookmarks (zg_user_guid uuid, entry_type text, typ_id int references model_types,
+    primary key (zg_user_guid, entry_type, typ_id));
+create table tree_nodes (id int primary key, parent_id int not null, name text not null);
+create table item_types (item_code text references items, typ_id int references model_types, primary key (item_code, typ_id));
+create table item_nodes (item_code text references items, node_id int references tree_nodes, primary key (item_code, node_id));
+create table item_specs (item_code text references items, sort_nr int, krit_nr int, spec_line text);
+create table item_cross (item_code text references items, competitor text, ref_no text);
+create table special_nodes (node_code text, item_code text references items, primary key (node_code, item_code));
+
+-- The items an item query selects: one item by code, the items of a vehicle type under a tree
+-- node, or a pattern (item code, or the description and detail texts in full-text mode).
+create function found_items(search_mode text, pattern text, code text, typ int, node text)
+returns setof items language sql as $$
+    select i.* from items i
+    where case
+        when code is not null then i.item_code = code
+        when typ is not null then exists (select 1 from item_types t join item_nodes n using (item_code)
+            join tree_nodes tn on tn.id = n.node_id
+            where t.item_code = i.item_code and t.typ_id = typ and node in (tn.id::text, tn.parent_id::text))
+        when lower(search_mode) = 'fulltext' then i.description ilike '%' || pattern || '%'
+            or exists (select 1 from item_details d where d.detail_id = i.detail_id and d.text ilike '%' || pattern || '%')
+        else i.item_code ilike pattern || '%'
+            or exists (select 1 from item_cross c where c.item_code = i.item_code and c.ref_no ilike pattern || '%')
+    end
+    order by i.item_code
+$$;
+
+create function model_type_info(typ int) returns table ("TypId" int, "ShortInfo" text) language sql as $$
+    select t.typ_id, mk.name || ' ' || m.name || ' ' || t.name || ' (' || t.period || ')'
+    from model_types t join models m using (model_id) join makes mk using (make_id) where t.typ_id = typ
+$$;

@@ -32,3 +32,35 @@ insert into delivery_addresses (customer_code, code, description) values
 insert into alt_accounts (customer_code, alt_customer_code) values ('C100', 'C100'), ('C100', 'C200');
 -- The code the server's administrator issues to the first user (entered as EPC1-FIRST-2026).
 insert into activation_codes (code, customer_code, roles) values ('EPC1FIRST2026', 'C100', 'user|admin');
+
+insert into items (item_code, detail_id, description, brand, net_price, gross_price, image_guid, tcd_sup_id, tcd_art_nr) values
+    ('BP-100', 1, 'Brake pad set, front', 'Stopwell', 38.50, 45.82, '7d3f0c2e-0000-4000-8000-000000000001', 101, 'SW 100'),
+    ('BD-200', 2, 'Brake disc, front', 'Stopwell', 52.00, 61.88, '7d3f0c2e-0000-4000-8000-000000000002', 101, 'SW 200'),
+    ('OF-300', 3, 'Oil filter', 'Purex', 7.90, 9.40, null, 202, 'PX 300'),
+    ('AF-400', 4, 'Air filter', 'Purex', 12.40, 14.76, null, 202, 'PX 400'),
+    ('SP-500', 5, 'Spark plug', 'Ignis', 4.20, 5.00, null, null, null);
+insert into item_details (detail_id, text) values
+    (1, 'Position: Front axle'), (1, 'Thickness: 17 mm'), (2, 'Position: Front axle'), (2, 'Diameter: 280 mm'),
+    (3, 'Thread: M20x1.5'), (4, 'Length: 240 mm'), (5, 'Thread: M14x1.25');
+insert into erp_stock (item_code, stock, net_price) values
+    ('BP-100', 14, 36.90), ('BD-200', 0, 52.00), ('OF-300', 120, 7.50), ('AF-400', 8, 12.40);
+insert into makes (make_id, name) values (1, 'Volta'), (2, 'Kestrel'), (3, 'Norda');
+insert into models (model_id, make_id, name, period) values
+    (10, 1, 'Aria', '2015-2021'), (11, 1, 'Bora', '2018-'), (20, 2, 'Swift', '2012-2019'), (30, 3, 'Fjord', '2020-');
+insert into model_types (typ_id, model_id, name, ccm, ps, period, engines) values
+    (1001, 10, '1.4 TSI', 1395, 125, '2015-2021', 'CZCA'), (1002, 10, '2.0 TDI', 1968, 150, '2015-2021', 'CRLB'),
+    (1101, 11, '1.5 eHybrid', 1498, 204, '2018-', 'DGEA'), (2001, 20, '1.6 i', 1598, 110, '2012-2019', 'K16'),
+    (3001, 30, 'Electric', null, 231, '2020-', 'EM1');
+insert into model_type_details (typ_id, crit_slot_id, name, value) values
+    (1001, 1, 'Fuel', 'Petrol'), (1001, 1, 'Body', 'Hatchback'), (1001, 2, 'Brakes front', 'Disc 280 mm'),
+    (1002, 1, 'Fuel', 'Diesel'), (2001, 1, 'Fuel', 'Petrol');
+insert into tree_nodes (id, parent_id, name) values
+    (1, 0, 'Brakes'), (11, 1, 'Brake pads'), (12, 1, 'Brake discs'), (2, 0, 'Filters'), (21, 2, 'Oil filters'), (22, 2, 'Air filters');
+insert into item_types (item_code, typ_id) values
+    ('BP-100', 1001), ('BP-100', 1002), ('BD-200', 1001), ('OF-300', 1001), ('OF-300', 2001), ('AF-400', 2001);
+insert into item_nodes (item_code, node_id) values ('BP-100', 11), ('BD-200', 12), ('OF-300', 21), ('AF-400', 22);
+insert into item_specs (item_code, sort_nr, krit_nr, spec_line) values
+    ('BP-100', 1, 289, 'Width: 155 mm'), ('BP-100', 2, 209, 'Thickness: 17 mm'), ('OF-300', 1, 42, 'Height: 85 mm');
+insert into item_cross (item_code, competitor, ref_no) values
+    ('BP-100', 'Brakeco', 'BC-4411'), ('BP-100', 'Volta OE', '5Q0698151'), ('OF-300', 'Filtra', 'FI-300X');
+insert into special_nodes (node_code, item_code) values ('WINTER', 'AF-400'), ('WINTER', 'SP-500');

@@ -1007,12 +1007,13 @@ namespace EPCLite
         }
 
         /// <summary>
-        /// MergeItemData runs first, so the realtime columns are merged before the master/detail
-        /// relations are added. It returns on its own for a null DataSet.
+        /// MergeItemData runs first, so the realtime columns are merged before the filters and the
+        /// master/detail relations are added. It returns on its own for a null DataSet.
         /// </summary>
         private void ProcessRelations(DataSet ds)
         {
             MergeItemData(ds);
+            ProcessFilters(ds);
 
             if (ds == null) return;
             if (ds.Tables.Count <= 1) return;

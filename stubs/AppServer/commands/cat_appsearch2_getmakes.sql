@@ -1,0 +1,1 @@
+select make_id as "MakeId", name as "Make" from makes order by name;

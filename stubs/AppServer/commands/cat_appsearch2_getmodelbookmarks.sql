@@ -1,0 +1,2 @@
+select i.* from model_bookmarks b, model_type_info(b.typ_id) i
+where b.zg_user_guid = @ZgUserGuid and b.entry_type = @EntryType order by 1;

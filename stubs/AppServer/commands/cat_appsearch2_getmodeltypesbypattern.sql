@@ -1,0 +1,1 @@
+select i.* from model_types t, model_type_info(t.typ_id) i where i."ShortInfo" ilike '%' || @pattern || '%' order by 2;

@@ -1,0 +1,1 @@
+select * from model_type_info(@TypId);

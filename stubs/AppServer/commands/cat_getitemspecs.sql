@@ -1,0 +1,1 @@
+select sort_nr as "SortNr", krit_nr as "KritNr", spec_line as "SpecLine" from item_specs where item_code = @itemCode order by 1;
