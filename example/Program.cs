@@ -4,7 +4,8 @@ using EPCLite;
 using Newtonsoft.Json;
 
 // Connects to the app server, starts a session (activating first when a code is given) and
-// prints it; searches items with their realtime stock; then writes a vendor-stock request and reads a response.
+// prints it; searches items with their realtime stock, orders
+// one of them through the cart and prints the order history; then writes a vendor-stock request and reads a response.
 class Program
 {
     static int Main(string[] args)
@@ -26,6 +27,15 @@ class Program
         var items = dal.TcdGetItemsByPattern("code", "B").Tables["Item"];
         foreach (System.Data.DataRow row in items.Rows)
             Console.WriteLine($"Item {row["ItemCode"]}: {row["Description"]}, {row["Brand"]}, net {row["NetPrice"]}, in stock {row["Stock"]}");
+
+        var code = items.Rows[0]["ItemCode"].ToString();
+        dal.ShoppingCart_SetItem(code, 2, true);
+        foreach (System.Data.DataRow row in dal.ShoppingCart_GetItems().Rows)
+            Console.WriteLine($"Cart {row["ItemCode"]}: {row["QtyInCart"]} x {row["NetPrice"]} = {row["LineValue"]}");
+        int orderId = dal.SendOrder("Example order", $"<lines><line ItemCode=\"{code}\" Qty=\"2\"/></lines>");
+        Console.WriteLine($"Sent order {orderId}");
+        foreach (System.Data.DataRow row in dal.GetOrderHistory(false, DateTime.Today.AddYears(-1), DateTime.Today, "").Rows)
+            Console.WriteLine($"History: {row["HtmlDescription"]} ({row["OrderValue"]})");
 
         var request = new VendorStockRequest { PubId = 1 };
         request.Items.Add(new PubItem { Code = "1234", ReqQty = 2, ReqPrice = "10.50", ArtId = 1 });

@@ -25,7 +25,6 @@ done
 pidfile="$here/AppServer/appserver.pid"
 if [ -f "$pidfile" ]; then kill "$(cat "$pidfile")" 2>/dev/null || true; rm -f "$pidfile"; fi
 dotnet build -v q -nologo "$here/AppServer/AppServer.csproj" -o "$here/AppServer/bin/out"
-cp -r "$here/AppServer/commands" "$here/AppServer/bin/out/"
 APPSERVER_PORT=$port setsid nohup dotnet "$here/AppServer/bin/out/AppServer.dll" \
   > "$here/AppServer/appserver.log" 2>&1 < /dev/null &
 echo $! > "$pidfile"

@@ -45,6 +45,10 @@ void Handle(HttpListenerContext context)
 
 byte[] Answer(HttpListenerRequest request)
 {
+    var path = request.Url.AbsolutePath;
+    if (path.StartsWith("/images/"))
+        return Image(path.Substring("/images/".Length));
+
     var form = request.QueryString;
     if (request.HttpMethod == "POST")
         form = HttpUtility.ParseQueryString(new StreamReader(request.InputStream).ReadToEnd());
@@ -84,6 +88,15 @@ byte[] Answer(HttpListenerRequest request)
             DataSerializer.Serialize(dsOut, ds);
             return dsOut.ToArray();
     }
+}
+
+// Blank placeholder JPEGs, one per image guid; an unknown guid is a 404.
+byte[] Image(string name)
+{
+    var file = Path.Combine(AppContext.BaseDirectory, "images", name);
+    if (!Regex.IsMatch(name, @"^[\w-]+\.jpg$") || !File.Exists(file))
+        throw new FileNotFoundException("no image " + name);
+    return File.ReadAllBytes(file);
 }
 
 byte[] Protobuf(DataTable table)

@@ -64,3 +64,25 @@ insert into item_specs (item_code, sort_nr, krit_nr, spec_line) values
 insert into item_cross (item_code, competitor, ref_no) values
     ('BP-100', 'Brakeco', 'BC-4411'), ('BP-100', 'Volta OE', '5Q0698151'), ('OF-300', 'Filtra', 'FI-300X');
 insert into special_nodes (node_code, item_code) values ('WINTER', 'AF-400'), ('WINTER', 'SP-500');
+
+insert into customer_prices (customer_code, item_code, net_price) values ('C100', 'BP-100', 35.00);
+insert into orders (order_id, customer_code, order_date, comments, status, variant_code) values
+    (1, 'C100', '2026-11-02 10:15', 'Workshop stock', 1, 'epc'),
+    (2, 'C100', '2026-12-01 08:30', 'Urgent brakes', 0, 'web'),
+    (3, 'C300', '2026-12-05 14:00', 'Filters for fleet', 0, 'web');
+select setval(pg_get_serial_sequence('orders', 'order_id'), 3);
+insert into order_lines (order_id, item_code, qty, net_price) values
+    (1, 'OF-300', 10, 7.50), (1, 'AF-400', 4, 12.40), (2, 'BP-100', 2, 35.00), (3, 'OF-300', 20, 7.90);
+insert into admin_messages (posted, text) values
+    ('2026-11-01', 'Welcome to the parts catalogue.'), ('2026-12-01', 'Closed on 24 and 25 December.');
+insert into versions (version, url) values ('20260510.001', ''), ('20261201.001', :'base' || 'downloads/epc-20261201.001.zip');
+insert into lookup_entries (lookup_type, code, description) values
+    ('DeliveryMethod', 'PICKUP', 'Pick-up at branch'), ('DeliveryMethod', 'TOUR', 'Delivery tour'),
+    ('DeliveryMethod', 'EXPRESS', 'Express courier'), ('OrderStatus', '0', 'Pending'), ('OrderStatus', '1', 'Done');
+insert into list_panels (name, active, sort) values ('Specs', true, 2), ('Stock', true, 1), ('Offers', false, 3);
+
+-- Storage "epc_remote": what the generic calls to the remote storage reach.
+create schema epc_remote;
+create table epc_remote.user_prefs (zg_user_guid uuid, name text, value text, primary key (zg_user_guid, name));
+create table epc_remote.admin_messages (posted timestamp primary key, text text not null);
+insert into epc_remote.admin_messages (posted, text) values ('2026-12-10', 'Remote stock system in maintenance on Sunday.');

@@ -868,6 +868,7 @@ namespace EPCLite
             this._sessionInfo.Load(ds);            
 
             Settings.Default.SetValues(ds.Tables[1]);
+            LoadLookups(DeliveryMethods, "DeliveryMethod");
             return true;
         }
 

@@ -1,0 +1,1 @@
+select text from admin_messages order by posted desc limit 1;

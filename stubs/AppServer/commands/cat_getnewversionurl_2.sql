@@ -1,0 +1,1 @@
+select url from versions where version > @CurrentVersion order by version desc limit 1;

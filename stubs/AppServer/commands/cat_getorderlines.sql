@@ -1,0 +1,3 @@
+select l.item_code as "ItemCode", i.description as "Description", l.qty as "Qty", l.net_price as "NetPrice",
+    l.qty * l.net_price as "LineValue"
+from order_lines l join items i using (item_code) where l.order_id = @OrderId order by 1;

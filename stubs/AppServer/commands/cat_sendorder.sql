@@ -1,0 +1,1 @@
+select send_order(@SessionGuid, @Comments, @xml_lines);

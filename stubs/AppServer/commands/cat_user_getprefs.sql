@@ -1,0 +1,1 @@
+select name as "Name", value as "Value" from user_prefs where zg_user_guid = $2 order by name;
