@@ -5,8 +5,10 @@ using System.Data;
 using System.Globalization;
 using System.Net;
 using System.Text;
+using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Web;
+using EPCLite.DAL.TcdWs.Data;
 using Npgsql;
 using ProtoBuf.Data;
 
@@ -48,6 +50,9 @@ byte[] Answer(HttpListenerRequest request)
     var path = request.Url.AbsolutePath;
     if (path.StartsWith("/images/"))
         return Image(path.Substring("/images/".Length));
+    var ws = Regex.Match(path, @"^/tcd(?:ws|legacy)/(\w+)/(articles/search|article-links|typ/(\d+)/nodelist|tcdsearch)$");
+    if (ws.Success)
+        return CatalogueService(ws.Groups[1].Value, ws.Groups[2].Value, ws.Groups[3].Value, request.QueryString);
 
     var form = request.QueryString;
     if (request.HttpMethod == "POST")
@@ -88,6 +93,26 @@ byte[] Answer(HttpListenerRequest request)
             DataSerializer.Serialize(dsOut, ds);
             return dsOut.ToArray();
     }
+}
+
+// The catalogue web service: {url}/{app}/... answers the JSON that tcdws/<route>.sql builds in
+// the app's schema; {legacy}/{app}/tcdsearch answers its tables as a JDataSet.
+byte[] CatalogueService(string app, string route, string typId, NameValueCollection query)
+{
+    var parameters = query.AllKeys.Where(k => k != null).ToDictionary(k => k, k => (object)query[k], StringComparer.OrdinalIgnoreCase);
+    parameters["typ_id"] = typId;
+    if (!string.IsNullOrEmpty(query["ftpattern"]))
+    {
+        var b64 = query["ftpattern"].Replace('-', '+').Replace('_', '/');
+        parameters["ftpattern"] = Encoding.UTF8.GetString(Convert.FromBase64String(b64.PadRight(b64.Length + (4 - b64.Length % 4) % 4, '=')));
+    }
+    var name = route.StartsWith("typ/") ? "nodelist" : route.Replace('/', '_').Replace('-', '_');
+    var ds = Query(app, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "tcdws", name + ".sql")), parameters);
+    if (name != "tcdsearch")
+        return Encoding.UTF8.GetBytes((string)ds.Tables[0].Rows[0][0]);
+    ds.Tables[0].TableName = "Item";
+    ds.Tables[1].TableName = "ItemDetail";
+    return JsonSerializer.SerializeToUtf8Bytes(new JDataSet(ds));
 }
 
 // Blank placeholder JPEGs, one per image guid; an unknown guid is a 404.

@@ -128,8 +128,8 @@ create table item_specs (item_code text references items, sort_nr int, krit_nr i
 create table item_cross (item_code text references items, competitor text, ref_no text);
 create table special_nodes (node_code text, item_code text references items, primary key (node_code, item_code));
 
--- The items an item query selects: one item by code, the items of a vehicle type under a tree
--- node, or a pattern (item code, or the description and detail texts in full-text mode).
+-- The items an item query selects: one item by code, the items of a vehicle type (under a tree
+-- node, where one is given), or a pattern (item code, or the description and detail texts in full-text mode).
 create function found_items(search_mode text, pattern text, code text, typ int, node text)
 returns setof items language sql as $$
     select i.* from items i
@@ -137,13 +137,23 @@ returns setof items language sql as $$
         when code is not null then i.item_code = code
         when typ is not null then exists (select 1 from item_types t join item_nodes n using (item_code)
             join tree_nodes tn on tn.id = n.node_id
-            where t.item_code = i.item_code and t.typ_id = typ and node in (tn.id::text, tn.parent_id::text))
+            where t.item_code = i.item_code and t.typ_id = typ and (node is null or node in (tn.id::text, tn.parent_id::text)))
         when lower(search_mode) = 'fulltext' then i.description ilike '%' || pattern || '%'
             or exists (select 1 from item_details d where d.detail_id = i.detail_id and d.text ilike '%' || pattern || '%')
         else i.item_code ilike pattern || '%'
             or exists (select 1 from item_cross c where c.item_code = i.item_code and c.ref_no ilike pattern || '%')
     end
     order by i.item_code
+$$;
+
+-- The assembly tree of a vehicle type: the nodes holding its items, and their parents.
+create function type_tree(typ int) returns table (id int, parent_id int, name text, count_items bigint) language sql as $$
+    with leaf as (select n.id, n.parent_id, n.name, count(*) as count_items from tree_nodes n
+        join item_nodes i on i.node_id = n.id join item_types t using (item_code) where t.typ_id = typ
+        group by n.id)
+    select * from leaf
+    union select p.id, p.parent_id, p.name, 0 from tree_nodes p where p.id in (select parent_id from leaf)
+    order by 1
 $$;
 
 create function model_type_info(typ int) returns table ("TypId" int, "ShortInfo" text) language sql as $$
@@ -192,4 +202,32 @@ create function order_headers() returns table ("OrderId" int, "OrderDate" timest
     select o.order_id, o.order_date, o.customer_code, o.comments, o.status,
         (select coalesce(sum(l.qty * l.net_price), 0) from order_lines l where l.order_id = o.order_id), o.variant_code
     from orders o
+$$;
+
+create function cart(sid uuid, uid uuid, code text) returns table ("ItemCode" text, "Description" text,
+    "QtyInCart" int, "NetPrice" numeric, "OperatorNetPrice" numeric, "AddToOrder" boolean, "LineValue" numeric)
+language sql as $$
+    select c.item_code, i.description, c.qty, i.net_price, p.net_price, c.add_to_order, 0::numeric
+    from cart_lines c join items i using (item_code) left join sessions s on s.session_guid = sid
+        left join customer_prices p on p.customer_code = s.customer_code and p.item_code = c.item_code
+    where c.zg_user_guid = uid and (code is null or c.item_code = code)
+    order by 1
+$$;
+
+-- Catalogue web service (JOBS.md section D): articles of the catalogue, linked to items by
+-- supplier id and article number, and the generic-article shortcuts of the search tree.
+create table tcd_articles (sup_id smallint, art_nr text, generic_article_id int not null, generic_article_descr text not null,
+    primary key (sup_id, art_nr));
+create table tcd_criteria (sup_id smallint, art_nr text, prop_id int, prop_name text, prop_value text,
+    foreign key (sup_id, art_nr) references tcd_articles);
+create table tcd_oem_numbers (sup_id smallint, art_nr text, brand_name text, ref_number text,
+    foreign key (sup_id, art_nr) references tcd_articles);
+create table genart_shortcuts (id text primary key, parent_id text not null, name text not null, sort int not null);
+
+-- The items a catalogue search selects: as found_items, narrowed to generic articles where given.
+create function tcd_search(search_mode text, pattern text, code text, typ int, node text, genarts text)
+returns setof items language sql as $$
+    select i.* from found_items(search_mode, pattern, code, typ, node) i
+    where genarts is null or exists (select 1 from tcd_articles a where a.sup_id = i.tcd_sup_id and a.art_nr = i.tcd_art_nr
+        and a.generic_article_id = any (string_to_array(genarts, ',')::int[]))
 $$;

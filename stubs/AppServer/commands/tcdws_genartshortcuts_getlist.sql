@@ -1,0 +1,1 @@
+select id as "Id", parent_id as "ParentId", name as "Name" from genart_shortcuts order by sort;
