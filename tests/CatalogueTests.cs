@@ -2,13 +2,12 @@ using System;
 using System.Data;
 using System.Linq;
 using Xunit;
+using static EPCLite.Tests.Server;
 
 namespace EPCLite.Tests
 {
     public class CatalogueTests
     {
-        static string[] Column(DataTable t, string name) => t.Rows.Cast<DataRow>().Select(r => r[name].ToString()).ToArray();
-
         [Fact]
         public void ItemSearchMergesRealtimeDataAndRelatesDetails()
         {
@@ -65,6 +64,7 @@ namespace EPCLite.Tests
         [Fact]
         public void NoSelectionGivesNullWithoutACall()
         {
+            Server.Connect();
             var dal = new HandlerWrapper("epc", "http://127.0.0.1:9/");
             Assert.Null(dal.AppSearch2_GetModels(-1));
             Assert.Null(dal.AppSearch2_GetModelTypes(-1));

@@ -4,13 +4,12 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using Xunit;
+using static EPCLite.Tests.Server;
 
 namespace EPCLite.Tests
 {
     public class OrderTests
     {
-        static string[] Column(DataTable t, string name) => t.Rows.Cast<DataRow>().Select(r => r[name].ToString()).ToArray();
-
         [Fact]
         public void CartLinesValueTheOperatorPriceThenTheNetPrice()
         {

@@ -1,5 +1,7 @@
 using System;
+using System.Data;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -27,5 +29,7 @@ namespace EPCLite.Tests
             Assert.True(dal.ActivateUser(dal.CreateActivationCode(customer, roles).ActivationCode));
             return dal;
         }
+
+        public static string[] Column(DataTable t, string name) => t.Rows.Cast<DataRow>().Select(r => r[name].ToString()).ToArray();
     }
 }

@@ -1,14 +1,13 @@
 using System.Data;
 using System.Linq;
 using Xunit;
+using static EPCLite.Tests.Server;
 
 namespace EPCLite.Tests
 {
     /// <summary>The catalogue jobs with the setting tcdws_active true.</summary>
     public class WebServiceTests
     {
-        static string[] Column(DataTable t, string name) => t.Rows.Cast<DataRow>().Select(r => r[name].ToString()).ToArray();
-
         static HandlerWrapper Connect(bool shortcuts = true)
         {
             var dal = Server.Activated();
