@@ -169,6 +169,24 @@ namespace EPCLite.Tests
         }
 
         [Fact]
+        public void RealtimeInfosMergeIntoTheFirstMatchingItemAndSkipReadOnlyColumns()
+        {
+            var dal = new HandlerWrapper("epc", "http://127.0.0.1:9/");
+            var items = Table(("DetailId", typeof(int)), ("ItemCode", typeof(string)), ("NetPrice", typeof(decimal)));
+            items.Rows.Add(1, "A", 10m);
+            items.Rows.Add(2, "A", 10m);
+            dal.SetReadOnlyColumns(items);
+            var realtime = Table(("ItemCode", typeof(string)), ("DetailId", typeof(int)), ("NetPrice", typeof(decimal)), ("Stock", typeof(int)));
+            realtime.Rows.Add("A", 99, 8m, 5);
+
+            dal.MergeItemRealtimeInfos(items, realtime);
+            Assert.True(items.Columns["ItemCode"].ReadOnly);
+            Assert.Equal(new object[] { 1, "A", 8m, 5 }, items.Rows[0].ItemArray);
+            Assert.Equal(new object[] { 2, "A", 10m, DBNull.Value }, items.Rows[1].ItemArray);
+            dal.MergeItemRealtimeInfos(items, null);
+        }
+
+        [Fact]
         public void VendorStockRequestWritesAndResponseReadsItsItems()
         {
             var request = new VendorStockRequest { PubId = 3 };

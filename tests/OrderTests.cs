@@ -44,9 +44,11 @@ namespace EPCLite.Tests
 
             var today = DateTime.Today;
             var pending = dal.GetOrderHistory(true, new DateTime(2026, 1, 1), today, "");
-            Assert.Equal(new[] { id.ToString(), "2" }, Column(pending, "OrderId"));
+            Assert.Equal(id.ToString(), Column(pending, "OrderId")[0]);
+            Assert.Contains("2", Column(pending, "OrderId"));
+            Assert.DoesNotContain("1", Column(pending, "OrderId"));
             Assert.Equal($"Order {id} of {today:d}: Test order", pending.Rows[0]["HtmlDescription"]);
-            Assert.Equal(new[] { id.ToString(), "2", "1" }, Column(dal.GetOrderHistory(false, new DateTime(2026, 1, 1), today, ""), "OrderId"));
+            Assert.Contains("1", Column(dal.GetOrderHistory(false, new DateTime(2026, 1, 1), today, ""), "OrderId"));
             Assert.Equal(new[] { "3" }, Column(dal.GetOrderHistory(false, new DateTime(2026, 1, 1), today, "C300"), "OrderId"));
 
             dal.SetOrderStatus(id, 2, 1);

@@ -59,7 +59,7 @@ byte[] Answer(HttpListenerRequest request)
         form = HttpUtility.ParseQueryString(new StreamReader(request.InputStream).ReadToEnd());
 
     if (request.Headers["zg-request-type"] == "settings-request")
-        return Protobuf(Query(form["st"], "select name, value from settings order by name", new()).Tables[0]);
+        return Protobuf(stream => DataSerializer.Serialize(stream, Query(form["st"], "select name, value from settings order by name", new()).Tables[0]));
 
     var method = form["zg-m"] ?? "";
     var parameters = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
@@ -89,9 +89,7 @@ byte[] Answer(HttpListenerRequest request)
                     ds.Tables.Add(t);
                 }
             }
-            var dsOut = new MemoryStream();
-            DataSerializer.Serialize(dsOut, ds);
-            return dsOut.ToArray();
+            return Protobuf(stream => DataSerializer.Serialize(stream, ds));
     }
 }
 
@@ -124,10 +122,10 @@ byte[] Image(string name)
     return File.ReadAllBytes(file);
 }
 
-byte[] Protobuf(DataTable table)
+byte[] Protobuf(Action<Stream> write)
 {
     var ms = new MemoryStream();
-    DataSerializer.Serialize(ms, table);
+    write(ms);
     return ms.ToArray();
 }
 
