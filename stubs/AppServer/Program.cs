@@ -66,17 +66,15 @@ byte[] Answer(HttpListenerRequest request)
     foreach (var key in form.AllKeys.Where(k => k != null && k.StartsWith('@')))
         parameters[key.Substring(1).Replace("$", "_p")] = ToValue(form[key], form["~" + key.Substring(1)], request);
 
+    var ds = Query(form["zg-st"], CommandSql(method), parameters);
     switch (form["zg-t"])
     {
         case "Command":
-            Query(form["zg-st"], CommandSql(method), parameters);
             return Encoding.UTF8.GetBytes("True");
         case "ScalarCommand":
-            var table = Query(form["zg-st"], CommandSql(method), parameters).Tables.Cast<DataTable>().FirstOrDefault();
-            var value = table?.Rows.Count > 0 ? table.Rows[0][0] : null;
+            var value = ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0 ? ds.Tables[0].Rows[0][0] : null;
             return Encoding.UTF8.GetBytes(Convert.ToString(value, CultureInfo.InvariantCulture) ?? "");
         default:
-            var ds = Query(form["zg-st"], CommandSql(method), parameters);
             var names = (parameters.GetValueOrDefault("ObjectNames") as string ?? "").Split('|', StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < names.Length && i < ds.Tables.Count; i++)
                 ds.Tables[i].TableName = names[i];
