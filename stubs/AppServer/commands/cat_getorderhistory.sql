@@ -1,3 +1,4 @@
+-- Stand-in app server, command cat_GetOrderHistory: the session customer's orders in a date range.
 select h."OrderId", h."OrderDate", h."CustomerCode", h."Comments", h."Status", h."OrderValue"
 from order_headers() h join sessions s on s.session_guid = @SessionGuid
 where h."CustomerCode" = coalesce(nullif(@CustomerCodeFilter, ''), s.customer_code)

@@ -1,3 +1,4 @@
+-- Stand-in catalogue web service, route {url}/{app}/article-links: the vehicles linked to one article.
 select coalesce(json_agg(json_build_object('typ_id', t.typ_id, 'period', t.period, 'carId', t.typ_id,
     'carDesc', t.name, 'cylinderCapacity', t.ccm, 'powerHpFrom', t.ps, 'powerHpTo', t.ps, 'manuId', mk.make_id,
     'manuDesc', mk.name, 'modelId', m.model_id, 'modelDesc', m.name) order by mk.name, m.name, t.name), '[]')::text

@@ -1,3 +1,4 @@
+-- Stand-in catalogue web service, route {url}/{app}/articles/search: one article with its criteria and OEM numbers.
 select coalesce(json_agg(json_build_object('supplier_id', a.sup_id, 'article_no', a.art_nr, 'brand_name', i.brand,
     'generic_article_id', a.generic_article_id, 'generic_article_descr', a.generic_article_descr,
     'criteria', (select coalesce(json_agg(json_build_object('prop_id', c.prop_id, 'prop_name', c.prop_name,

@@ -1,4 +1,4 @@
--- Legacy catalogue search: by itemCode, by pattern (or the full-text ftpattern), or by typid,
+-- Stand-in catalogue web service, route {legacy}/{app}/tcdsearch: by itemCode, by pattern (or the full-text ftpattern), or by typid,
 -- nodeid ("0": any node) and genarts (comma list). Answered as a JDataSet: Item, ItemDetail.
 select i.detail_id as "DetailId", i.item_code as "ItemCode", i.description as "Description", i.brand as "Brand",
     i.net_price as "NetPrice", i.gross_price as "GrossPrice", i.image_guid as "ImageGuid", i.tcd_sup_id, i.tcd_art_nr
