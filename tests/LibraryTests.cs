@@ -10,25 +10,12 @@ using EPCLite.DAL.TcdWs.Data;
 using Newtonsoft.Json;
 using TcdWs.model;
 using Xunit;
+using static EPCLite.Tests.Server;
 
 namespace EPCLite.Tests
 {
     public class LibraryTests
     {
-        static DataTable Table(params (string name, Type type)[] columns)
-        {
-            var t = new DataTable();
-            foreach (var c in columns) t.Columns.Add(c.name, c.type);
-            return t;
-        }
-
-        static DataTable SettingsTable(params string[] pairs)
-        {
-            var t = Table(("name", typeof(string)), ("value", typeof(string)));
-            for (int i = 0; i < pairs.Length; i += 2) t.Rows.Add(pairs[i], pairs[i + 1]);
-            return t;
-        }
-
         [Fact]
         public void MemoryCacheKeepsEntriesUntilTheyExpireAndOverwriteReplacesThem()
         {

@@ -79,10 +79,7 @@ namespace EPCLite.Tests
             var args = dal.CreateArgs("ItemCode", "SP-500", "Qty", 4);
             args["AddToOrder"] = true;
             Assert.True(dal.Execute("", "cat_ShoppingCart_SetLine", args));
-            var line = new DataTable();
-            line.Columns.Add("ItemCode");
-            line.Columns.Add("Qty", typeof(int));
-            line.Columns.Add("AddToOrder", typeof(bool));
+            var line = Table(("ItemCode", typeof(string)), ("Qty", typeof(int)), ("AddToOrder", typeof(bool)));
             line.Rows.Add("SP-500", 6, true);
             Assert.True(dal.Execute("", "cat_ShoppingCart_SetLine", line.Rows[0]));
             Assert.Equal(6, dal.ShoppingCart_GetItem("SP-500").Rows[0]["QtyInCart"]);
@@ -96,8 +93,7 @@ namespace EPCLite.Tests
             Assert.Equal(new[] { "Remote" }, Column(dal.GetData("remote", "cat_User_GetPrefs", new object[0]).Tables[0], "Name"));
             Assert.Equal("Remote stock system in maintenance on Sunday.", dal.ExecuteGetValue("remote", "cat_GetAdminMessage", dal.EmptyArgs));
 
-            var lookupRow = new DataTable();
-            lookupRow.Columns.Add("LookupType");
+            var lookupRow = Table(("LookupType", typeof(string)));
             lookupRow.Rows.Add("DeliveryMethod");
             Assert.Equal(3, dal.ExecuteGetData("", "cat_LookupEntry_GetLines", lookupRow.Rows[0]).Tables[0].Rows.Count);
         }

@@ -30,6 +30,20 @@ namespace EPCLite.Tests
             return dal;
         }
 
+        public static DataTable Table(params (string name, Type type)[] columns)
+        {
+            var t = new DataTable();
+            foreach (var c in columns) t.Columns.Add(c.name, c.type);
+            return t;
+        }
+
+        public static DataTable SettingsTable(params string[] pairs)
+        {
+            var t = Table(("name", typeof(string)), ("value", typeof(string)));
+            for (int i = 0; i < pairs.Length; i += 2) t.Rows.Add(pairs[i], pairs[i + 1]);
+            return t;
+        }
+
         public static string[] Column(DataTable t, string name) => t.Rows.Cast<DataRow>().Select(r => r[name].ToString()).ToArray();
     }
 }

@@ -11,12 +11,7 @@ namespace EPCLite.Tests
         static HandlerWrapper Connect(bool shortcuts = true)
         {
             var dal = Server.Activated();
-            var t = new DataTable();
-            t.Columns.Add("name");
-            t.Columns.Add("value");
-            t.Rows.Add("tcdws_active", "true");
-            t.Rows.Add("tcdws_use_genart_shortcuts", shortcuts.ToString());
-            Settings.Default.SetValues(t);
+            Settings.Default.SetValues(SettingsTable("tcdws_active", "true", "tcdws_use_genart_shortcuts", shortcuts.ToString()));
             return dal;
         }
 
