@@ -105,6 +105,9 @@ namespace EPCLite.Tests
             Settings.Default.SetValue("CommandMap.test_RemoteMessage", "{\"Command\":\"cat_GetAdminMessage\",\"Storage\":\"remote\"}");
             Settings.Default.SetValue("CommandMap.test_Lookups", "{\"Command\":\"cat_LookupEntry_GetLines\"}");
             Assert.Equal("Remote stock system in maintenance on Sunday.", dal.ExecuteGetValue("", "test_RemoteMessage", dal.EmptyArgs));
+            Settings.Default.SetValue("CommandMap.test_Message", "{\"Command\":\"cat_GetAdminMessage\"}");
+            Assert.Equal("Remote stock system in maintenance on Sunday.", dal.ExecuteGetData("remote", "test_Message", dal.EmptyArgs).Tables[0].Rows[0][0]);
+            Assert.Equal("Closed on 24 and 25 December.", dal.ExecuteGetData("", "test_Message", dal.EmptyArgs).Tables[0].Rows[0][0]);
 
             Settings.Default.SetValue("Description.HtmlFormat", "<b>[Code]</b> [Description]");
             try

@@ -34,6 +34,9 @@ namespace EPCLite.Tests
             Assert.Equal("Beta Parts, Hauptstrasse 9", s.CustomerBranchName);
             Assert.Equal(new[] { "B01", "B02" }, s.Branches.Select(b => b.Code));
             Assert.True(dal.StartSession());
+
+            Assert.True(dal.ActivateUser(dal.CreateActivationCode("C300", "user").ActivationCode));
+            Assert.False(s.IsInRole("sales"));
         }
 
         [Fact]

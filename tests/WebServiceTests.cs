@@ -24,6 +24,7 @@ namespace EPCLite.Tests
             Assert.Equal(2, ds.Tables["Item"].Rows[1].GetChildRows("Detail").Length);
             Assert.Contains("Brand=Stopwell", ds.Tables["Filters"].Rows.Cast<DataRow>().Select(r => r["PropName"] + "=" + r["PropValue"]));
             Assert.Equal(new[] { "OF-300" }, Column(dal.TcdGetItemsByPattern("fulltext", "M20x1.5").Tables["Item"], "ItemCode"));
+            Assert.Equal(new[] { "AF-400" }, Column(dal.TcdGetItemsByPattern("code", "FA+400").Tables["Item"], "ItemCode"));
         }
 
         [Fact]

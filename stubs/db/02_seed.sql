@@ -62,7 +62,7 @@ insert into item_nodes (item_code, node_id) values ('BP-100', 11), ('BD-200', 12
 insert into item_specs (item_code, sort_nr, krit_nr, spec_line) values
     ('BP-100', 1, 289, 'Width: 155 mm'), ('BP-100', 2, 209, 'Thickness: 17 mm'), ('OF-300', 1, 42, 'Height: 85 mm');
 insert into item_cross (item_code, competitor, ref_no) values
-    ('BP-100', 'Brakeco', 'BC-4411'), ('BP-100', 'Volta OE', '5Q0698151'), ('OF-300', 'Filtra', 'FI-300X');
+    ('BP-100', 'Brakeco', 'BC-4411'), ('BP-100', 'Volta OE', '5Q0698151'), ('OF-300', 'Filtra', 'FI-300X'), ('AF-400', 'Filtra', 'FA+400');
 insert into special_nodes (node_code, item_code) values ('WINTER', 'AF-400'), ('WINTER', 'SP-500');
 
 insert into customer_prices (customer_code, item_code, net_price) values ('C100', 'BP-100', 35.00);

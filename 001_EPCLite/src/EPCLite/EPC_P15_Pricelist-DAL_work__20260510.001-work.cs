@@ -44,6 +44,7 @@ namespace EPCLite
             CurrentFinDocId = (int)row["CurrentFinDocId"];
 
             // create a dictionary of roles
+            _rolesDict.Clear();
             foreach ( var s in _roles.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries))
             {
                 _rolesDict[s] = s;

@@ -273,12 +273,12 @@ namespace EPCLite
                 totalLength = totalLength + arg.Value.Length;
             }
 
-            return HttpVerb.GET; // Parameterwerte < 200 => immer GET
+            return totalLength > 200 ? HttpVerb.POST : HttpVerb.GET; // Parameterwerte < 200 => immer GET
         }
 
         public DataSet ExecuteGetData(string storage, string commandName, Dictionary<string, object> args, string cacheKey = "", int cacheDurationMinutes = 0)
         {
-            string newStorage = "";
+            string newStorage = storage ?? "";
 
             TransposeCommandName(ref newStorage, ref commandName);
             // A storage from the command map takes precedence over the one the caller passed.
@@ -420,20 +420,21 @@ namespace EPCLite
             // Commands with no map entry keep the storage and name they were given.
             if (cm.IsEmpty) return;
 
-            if (string.IsNullOrEmpty(cm.Storage))
+            // CommandMap.Get returns a shared entry, so the storage is resolved in a local and the
+            // entry itself is left as configured.
+            string mapStorage = cm.Storage;
+            if (string.IsNullOrEmpty(mapStorage))
             {
-                // The map entry is changed in place. Whether this persists depends on
-                // CommandMap.Get returning a shared object or a copy.
-                cm.Storage = storage;                 
+                mapStorage = storage;                 
             }
 
-            if (cm.Storage.ToLowerInvariant() == "remote")
+            if (mapStorage.ToLowerInvariant() == "remote")
             {
-                cm.Storage = this.RemoteStorage;
+                mapStorage = this.RemoteStorage;
             }
-            if (AppInfo.IsDebugMode) File.AppendAllText(@"P:\temp\__epc_commands.txt", storage + "\t" + commandName + "\t" + cm.Storage + "\t" + cm.Command + "\r\n");
+            if (AppInfo.IsDebugMode) File.AppendAllText(@"P:\temp\__epc_commands.txt", storage + "\t" + commandName + "\t" + mapStorage + "\t" + cm.Command + "\r\n");
             commandName = cm.Command;
-            storage = cm.Storage;
+            storage = mapStorage;
             // If both the map and the caller leave the storage empty, the wrapper's own storage is
             // used.
             if (string.IsNullOrEmpty(storage))
@@ -497,9 +498,8 @@ namespace EPCLite
         {
             TransposeCommandName(ref storage, ref commandName);
             DataRequest request = new DataRequest();
-            // The request storage is always the wrapper's own storage, whatever the command map
-            // resolved.
-            request.Storage = this._storage;
+            // The storage the command map resolved, else the wrapper's own storage.
+            request.Storage = string.IsNullOrEmpty(storage) ? this._storage : storage;
             request.Method = commandName;
             request.MethodType = DataMethodType.ScalarCommand;
             request.Parameters.Add("SessionGuid", this.SessionInfo.SessionGuid);
@@ -1615,7 +1615,7 @@ namespace EPCLite
             }
             else
             {
-                string url = $"{st.LegacyUrl}/{st.AppName}/tcdsearch?itemCode={itemCode}&search_mode=item&session={SessionInfo.SessionGuid}";
+                string url = $"{st.LegacyUrl}/{st.AppName}/tcdsearch?itemCode={Uri.EscapeDataString(itemCode)}&search_mode=item&session={SessionInfo.SessionGuid}";
 
                 try
                 {
@@ -1776,7 +1776,7 @@ namespace EPCLite
 
             TcdWsSettings st = Settings.Default.TcdWsSettings;
 
-            string url = $"{st.LegacyUrl}/{st.AppName}/tcdsearch?pattern={pattern}&search_mode={searchMode}&ftpattern={ftpattern}&session={SessionInfo.SessionGuid}";
+            string url = $"{st.LegacyUrl}/{st.AppName}/tcdsearch?pattern={Uri.EscapeDataString(pattern)}&search_mode={searchMode}&ftpattern={ftpattern}&session={SessionInfo.SessionGuid}";
 
             try
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Threading;
 
 namespace EPCLite.DAL
@@ -63,8 +64,9 @@ namespace EPCLite.DAL
 			var now = DateTimeOffset.UtcNow;
 			if (item.IsExpired(now))
 			{
-				// An expired entry is removed the first time it is read.
-				_store.TryRemove(key, out _);
+				// An expired entry is removed the first time it is read, unless a new value has
+				// replaced it meanwhile.
+				((ICollection<KeyValuePair<string, CacheItem>>)_store).Remove(new KeyValuePair<string, CacheItem>(key, item));
 				return false;
 			}
 
@@ -123,7 +125,7 @@ namespace EPCLite.DAL
 					var key = pair.Key;
 					if (pair.Value.IsExpired(now))
 					{
-						_store.TryRemove(key, out _);
+						((ICollection<KeyValuePair<string, CacheItem>>)_store).Remove(pair);
 					}
 				}
 			}

@@ -47,6 +47,10 @@ namespace EPCLite.DAL
             {
                 throw ex;
             }
+            finally
+            {
+                request.Dispose();
+            }
 
             try
             {
