@@ -122,7 +122,6 @@ namespace EPCLite.DAL
 				// ConcurrentDictionary allows removing entries while enumerating it.
 				foreach (var pair in _store)
 				{
-					var key = pair.Key;
 					if (pair.Value.IsExpired(now))
 					{
 						((ICollection<KeyValuePair<string, CacheItem>>)_store).Remove(pair);
