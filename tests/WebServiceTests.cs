@@ -32,7 +32,7 @@ namespace EPCLite.Tests
         {
             var header = Connect().GetItemHeader("AF-400", false);
             Assert.Equal((short)202, header.Rows[0]["tcd_sup_id"]);
-            Assert.Equal("PX-400", header.Rows[0]["tcd_art_nr"]);
+            Assert.Equal("PX+400", header.Rows[0]["tcd_art_nr"]);
         }
 
         [Fact]
@@ -62,6 +62,7 @@ namespace EPCLite.Tests
             var vehicles = dal.TcdGetItemApps("OF-300", 1, false);
             Assert.Equal(new[] { "1001" }, Column(vehicles, "TypId"));
             Assert.Equal("Aria", vehicles.Rows[0]["Model"]);
+            Assert.Equal(new[] { "Kestrel" }, Column(dal.TcdGetItemApps("AF-400", -1, false), "Make"));
 
             var cross = dal.TcdGetItemCross("BP-100");
             Assert.Equal(new[] { "Brakeco BC-4411", "KESTREL K-55810", "Volta OE 5Q0698151", "VOLTA 5Q0698151A" }.OrderBy(x => x),

@@ -37,7 +37,7 @@ insert into items (item_code, detail_id, description, brand, net_price, gross_pr
     ('BP-100', 1, 'Brake pad set, front', 'Stopwell', 38.50, 45.82, '7d3f0c2e-0000-4000-8000-000000000001', 101, 'SW-100'),
     ('BD-200', 2, 'Brake disc, front', 'Stopwell', 52.00, 61.88, '7d3f0c2e-0000-4000-8000-000000000002', 101, 'SW-200'),
     ('OF-300', 3, 'Oil filter', 'Purex', 7.90, 9.40, null, 202, 'PX-300'),
-    ('AF-400', 4, 'Air filter', 'Purex', 12.40, 14.76, null, 202, 'PX-400'),
+    ('AF-400', 4, 'Air filter', 'Purex', 12.40, 14.76, null, 202, 'PX+400'),
     ('SP-500', 5, 'Spark plug', 'Ignis', 4.20, 5.00, null, null, null);
 insert into item_details (detail_id, text) values
     (1, 'Position: Front axle'), (1, 'Thickness: 17 mm'), (2, 'Position: Front axle'), (2, 'Diameter: 280 mm'),
@@ -83,7 +83,7 @@ insert into list_panels (name, active, sort) values ('Specs', true, 2), ('Stock'
 
 insert into tcd_articles (sup_id, art_nr, generic_article_id, generic_article_descr) values
     (101, 'SW-100', 402, 'Brake Pad Set, disc brake'), (101, 'SW-200', 82, 'Brake Disc'),
-    (202, 'PX-300', 7, 'Oil Filter'), (202, 'PX-400', 8, 'Air Filter');
+    (202, 'PX-300', 7, 'Oil Filter'), (202, 'PX+400', 8, 'Air Filter');
 insert into tcd_criteria (sup_id, art_nr, prop_id, prop_name, prop_value) values
     (101, 'SW-100', 289, 'Width', '155 mm'), (101, 'SW-100', 209, 'Thickness', '17 mm'),
     (101, 'SW-200', 200, 'Diameter', '280 mm'), (202, 'PX-300', 42, 'Height', '85 mm');

@@ -1287,7 +1287,7 @@ namespace EPCLite
             }
             else 
             {
-                string url = $"{st.Url}/{st.AppName}/article-links?supplier_id={res.supplier_id}&article_no={res.article_no}&session={SessionInfo.SessionGuid}";
+                string url = $"{st.Url}/{st.AppName}/article-links?supplier_id={res.supplier_id}&article_no={Uri.EscapeDataString(res.article_no)}&session={SessionInfo.SessionGuid}";
 
                 try
                 {
@@ -1676,7 +1676,7 @@ namespace EPCLite
             }
             else
             {
-                string url = $"{st.Url}/{st.AppName}/articles/search?sup_id={supplierId}&art_nr={articleNo}&session={SessionInfo.SessionGuid}";
+                string url = $"{st.Url}/{st.AppName}/articles/search?sup_id={supplierId}&art_nr={Uri.EscapeDataString(articleNo)}&session={SessionInfo.SessionGuid}";
 
                 try
                 {
